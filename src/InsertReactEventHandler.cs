@@ -1,0 +1,6 @@
+using System;
+
+namespace BelneLia.BatchPlus.Xml
+{
+    public delegate void InsertReactEventHandler(Object sender, InsertReactEventArgs args);
+}
