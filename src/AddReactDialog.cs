@@ -331,18 +331,17 @@ namespace BelneLia.BatchPlus.Xml
             XmlNode parameterNode = null;
             if (strRecipeElementType == "Operation")
             {
-                // The unprefixed names here match only elements in no namespace. ".//" searches
-                // all descendants, so the first match in document order wins, even inside a nested
-                // element.
+                // ".//" searches all descendants, so the first match in document order wins,
+                // even inside a nested element.
                 parameterNode = recipeElement.SelectSingleNode
-                    (".//Parameter[ID = '" + parameterName + "']", m_nsmgr);
+                    (".//BatchML:Parameter[BatchML:ID = '" + parameterName + "']", m_nsmgr);
    
                 if (parameterNode != null)
                 {
                     // The unit is appended after a space, e.g. "10" and "kg" give "10 kg". An
                     // empty unit adds nothing.
-                    parameterValue = GetXMLChildNodeValue(parameterNode, "Value/ValueString", m_nsmgr); 
-                    string strParameterUnits = GetXMLChildNodeValue(parameterNode, "Value/UnitOfMeasure", m_nsmgr);
+                    parameterValue = GetXMLChildNodeValue(parameterNode, "BatchML:Value/BatchML:ValueString", m_nsmgr); 
+                    string strParameterUnits = GetXMLChildNodeValue(parameterNode, "BatchML:Value/BatchML:UnitOfMeasure", m_nsmgr);
                     if (strParameterUnits.Length != 0)
                         parameterValue = parameterValue + " " + strParameterUnits;
 

@@ -144,7 +144,7 @@ namespace BelneLia.BatchPlus.Xml
         /// </summary>
         /// <param name="xslFilePath"></param>
         /// <returns>Reslove Xsl file path</returns>
-        private static string ResolveXslFilePath(string xslFilePath)
+        internal static string ResolveXslFilePath(string xslFilePath)
         {
             string resultPath = "";
             bool isRooted = false;

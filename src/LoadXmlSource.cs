@@ -68,13 +68,6 @@ namespace BelneLia.BatchPlus.Xml
             #region Load source configuration
             // Load selected configuration from XmlNode.
             m_xmlNodeSourceConfig = m_xmlDocSourceConfig.SelectSingleNode("//Source[FileType/@Name = " + ToXPathLiteral(strSourceFileType) + "]");
-            if (strSourceFileType == "Symyx Exported File")
-            {
-                // The BatchML prefix is needed by the Procedure and UnitProcedure queries run
-                // later. It is added to the shared namespace manager, so it stays registered for
-                // later calls on this instance.
-                m_nsmgr.AddNamespace("BatchML", "http://www.wbf.org/xml/BatchML-V02");
-            }
             if (m_xmlNodeSourceConfig == null)
             {
                 throw new System.ArgumentException("Invalid source configuration file");
@@ -503,7 +496,7 @@ namespace BelneLia.BatchPlus.Xml
 			bool blnHasCompleteReaction = false;
 
 			XmlNodeList nodeListProducts = m_xmlDocBPData.SelectNodes("//m:ReactionCoefficientTable[m:Coefficient > 0]", m_nsmgr);
-			XmlNodeList nodeListEducts = m_xmlDocBPData.SelectNodes("//m:ReactionCoefficientTable[m:Coefficient > 0]", m_nsmgr);
+			XmlNodeList nodeListEducts = m_xmlDocBPData.SelectNodes("//m:ReactionCoefficientTable[m:Coefficient < 0]", m_nsmgr);
 
 			if (nodeListProducts != null && nodeListProducts.Count > 0 &&
 				nodeListEducts != null && nodeListEducts.Count > 0)
@@ -853,6 +846,7 @@ namespace BelneLia.BatchPlus.Xml
 			m_nsmgr.AddNamespace("e", "http://www.belnelia.com/Batch Plus/EquipmentDataSet");
 			m_nsmgr.AddNamespace("s", "http://www.belnelia.com/Batch Plus/StepDataSet");
 			m_nsmgr.AddNamespace("p", "http://www.belnelia.com/Batch Plus/ProjectDataSet");
+			m_nsmgr.AddNamespace("BatchML", "http://www.wbf.org/xml/BatchML-V02");
 
 			// The base name must match the embedded resource name, or every GetString call fails
 			// at run time.
