@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Resources;
 using System.Xml;
 using System.Reflection;
@@ -84,9 +85,10 @@ namespace BelneLia.BatchPlus.Xml
             try
             {
                 // CreateText overwrites any existing file at the target path.
-                System.IO.StreamWriter streamWriter = System.IO.File.CreateText(strTargetXmlFilePath);
-                streamWriter.Write(strXmlData);
-                streamWriter.Close();
+                using (System.IO.StreamWriter streamWriter = System.IO.File.CreateText(strTargetXmlFilePath))
+                {
+                    streamWriter.Write(strXmlData);
+                }
             }
             catch (System.UnauthorizedAccessException ex)
             {
@@ -171,8 +173,8 @@ namespace BelneLia.BatchPlus.Xml
             BPDataAccess daStepIO = new BPDataAccess();
             string strPlusXmlData = daStepIO.GetBatchPlusXmlData(strFilePaths, true);
 
-            // This relative path resolves against the process's current directory, not the step
-            // file's folder.
+            // BPXslTransform resolves this relative path against the application's startup folder,
+            // not the step file's folder.
             string[] strXslFilePaths = { @"..\XmlData\BatchPlusToBatchML.xslt" };
             string strOutput = BPXslTransform.PerformXslTransformations(strPlusXmlData, strXslFilePaths, string.Empty);
 
@@ -186,7 +188,8 @@ namespace BelneLia.BatchPlus.Xml
             // The unprefixed names match only Parameter elements in no namespace in the transform
             // output.
             XmlNodeList commentParameters = outputDoc.SelectNodes("//Parameter[ID='Comment_CommentText']");
-            foreach (XmlNode commentParameter in commentParameters)
+            // The list is copied first, as extraction removes comment parameters from the document.
+            foreach (XmlNode commentParameter in commentParameters.Cast<XmlNode>().ToList())
             {
                 ExtractManufacturingVariables(outputDoc, commentParameter);
             }
@@ -235,9 +238,15 @@ namespace BelneLia.BatchPlus.Xml
             m_dlgProgress.ResetProgressBar(0, 8, 1, strProgressCaption);
             m_dlgProgress.Show();
             // create project document
-            strXmlOutput = lxsMissionControl.LoadRecipeData(projectPath, sourceFileType, sourceFilePath);
-            m_dlgProgress.Hide();
-            m_dlgProgress.Dispose();
+            try
+            {
+                strXmlOutput = lxsMissionControl.LoadRecipeData(projectPath, sourceFileType, sourceFilePath);
+            }
+            finally
+            {
+                m_dlgProgress.Hide();
+                m_dlgProgress.Dispose();
+            }
 
             return strXmlOutput;
         }

@@ -186,7 +186,8 @@ namespace BelneLia.BatchPlus.Xml
 
             // Perform Procedure-level wrapper operations.
             XmlNode procNode = m_xmlDocSourceData.SelectSingleNode("//BatchML:RecipeElement[BatchML:RecipeElementType = 'Procedure']", m_nsmgr);
-            CreateStepNameAndImportDescription(procNode, strSourceFilePath);
+            if (procNode != null)
+                CreateStepNameAndImportDescription(procNode, strSourceFilePath);
 
 			strProgress = m_resourceManager.GetString("ProgressReadingReaction", CultureInfo.CurrentUICulture);
 			RaiseProgressReportEvent(strProgress);
@@ -332,9 +333,9 @@ namespace BelneLia.BatchPlus.Xml
 				XmlNode nodeCurrentUnitProc = m_xmlDocSourceData.SelectSingleNode("//BatchML:RecipeElement[BatchML:RecipeElementType='UnitProcedure' and BatchML:ID=" + ToXPathLiteral(strParentUnitProcedureID) + "]", m_nsmgr);
 				if (nodeCurrentUnitProc != null)
 				{
-					XmlNodeList nodeListOperations = nodeCurrentUnitProc.SelectNodes(".//BatchML:RecipeElement[BatchML:RecipeElementType='Operation']", m_nsmgr);
-					// iPosition is a zero-based index over all Operations below the unit
-					// procedure, nested ones included. The new element goes after the chosen one.
+					XmlNodeList nodeListOperations = nodeCurrentUnitProc.SelectNodes("./BatchML:RecipeElement[BatchML:RecipeElementType='Operation']", m_nsmgr);
+					// iPosition is a zero-based index over the unit procedure's direct Operations,
+					// as AddReactDialog lists them. The new element goes after the chosen one.
 					if (nodeListOperations != null && iPosition < nodeListOperations.Count)
 					{
 						// Insert Intellichem operation after the operation at the specified position.
@@ -700,10 +701,10 @@ namespace BelneLia.BatchPlus.Xml
 		{
 			// Execute the XPath Query
 			string strFindLiteral = ToXPathLiteral(strFind);
-			// The union selects both elements and attributes whose string value equals the name
-			// exactly. An element's string value is all of its descendant text joined together, so
-			// a parent whose only text is the name matches as well as the leaf holding it.
-			XmlNodeList nodeList = m_xmlDocBPData.SelectNodes("(//*[.=" + strFindLiteral + "])| (//@*[.=" + strFindLiteral + "])");
+			// The union selects both leaf elements and attributes whose string value equals the
+			// name exactly. A parent whose only text is the name is left alone, so that only the
+			// leaf holding it is replaced.
+			XmlNodeList nodeList = m_xmlDocBPData.SelectNodes("(//*[not(*) and .=" + strFindLiteral + "])| (//@*[.=" + strFindLiteral + "])");
 			
 			for (int i = 0; i < nodeList.Count; i++)
 			{

@@ -98,6 +98,41 @@ namespace BelneLia.BatchPlus.Xml.Tests
             Assert.True(File.Exists(Path.Combine(strFolder, "STEP1_2.exs")));
         }
 
+        [Fact]
+        public void LoadRecipeData_SourceWithoutProcedure_WritesTheStepWithoutUnitProcedures()
+        {
+            string strFolder = TestFiles.CopySample();
+            string strSource = Path.Combine(strFolder, "Esterification.xml");
+            File.WriteAllText(strSource, File.ReadAllText(strSource).Replace("<RecipeElementType>Procedure</RecipeElementType>", ""));
+
+            string strStepPath = new LoadXmlSource(TestFiles.LoadSourceConfig()).LoadRecipeData(Path.Combine(strFolder, "Plant.prj"), SOURCE_TYPE, strSource);
+
+            XmlDocument xmlDocStep = new XmlDocument();
+            XmlNamespaceManager nsmgr = TestFiles.Load(strStepPath.Replace('\\', '/'), xmlDocStep);
+            Assert.NotNull(xmlDocStep.SelectSingleNode("/s:BPStep/s:Step", nsmgr));
+            Assert.Empty(xmlDocStep.SelectNodes("//s:StepUnitProcedure", nsmgr));
+        }
+
+        [Fact]
+        public void LoadRecipeData_NameInsideAWrapper_ReplacesOnlyTheLeaf()
+        {
+            string strFolder = TestFiles.CopySample();
+            string strWrapSheet = Path.Combine(strFolder, "Wrap.xslt");
+            File.WriteAllText(strWrapSheet, "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:s='" + TestFiles.StepNamespace + "'>"
+                + "<xsl:template match='@*|node()'><xsl:copy><xsl:apply-templates select='@*|node()'/></xsl:copy></xsl:template>"
+                + "<xsl:template match='s:StringValue'><s:Value><xsl:copy-of select='.'/></s:Value></xsl:template></xsl:stylesheet>");
+            XmlDocument xmlDocConfig = TestFiles.LoadSourceConfig();
+            XmlElement xmlElemWrap = xmlDocConfig.CreateElement("RecipeTransform");
+            xmlElemWrap.SetAttribute("File", strWrapSheet);
+            XmlNode xmlNodeStepSheet = xmlDocConfig.SelectSingleNode("//RecipeTransform");
+            xmlNodeStepSheet.ParentNode.InsertAfter(xmlElemWrap, xmlNodeStepSheet);
+            new LoadXmlSource(xmlDocConfig).LoadRecipeData(Path.Combine(strFolder, "Plant.prj"), SOURCE_TYPE, Path.Combine(strFolder, "Esterification.xml"));
+
+            XmlDocument xmlDocStep = new XmlDocument();
+            XmlNamespaceManager nsmgr = TestFiles.Load(Path.Combine(strFolder, "STEP_2.exs"), xmlDocStep);
+            Assert.Equal(2, xmlDocStep.SelectNodes("//s:OperationParameter[s:ParameterName='MoleculeName']/s:Value/s:LongValue[. > 0]", nsmgr).Count);
+        }
+
         [Theory]
         [InlineData("XslTransformation")]
         [InlineData("IntelliChemCOM")]
