@@ -28,8 +28,8 @@ namespace BelneLia.BatchPlus.Xml
         private ProgressDialog m_dlgProgress;
 
         /// <summary>
-        /// The progress dialog is created only here, and LoadRecipeFromXmlSource disposes it, so
-        /// one instance serves one import.
+        /// The progress dialog is created here. LoadRecipeFromXmlSource disposes it after each
+        /// import and makes a new one for the next import on this instance.
         /// </summary>
         public ImportExport()
         {
@@ -235,6 +235,8 @@ namespace BelneLia.BatchPlus.Xml
                 new ProgressReportEventHandler(this.ImportManager_OnProgressReport);
 
             string strProgressCaption = m_resourceManager.GetString("ProgressCaption", CultureInfo.CurrentUICulture);
+            if (m_dlgProgress.IsDisposed)
+                m_dlgProgress = new ProgressDialog(strProgressCaption);
             m_dlgProgress.ResetProgressBar(0, 8, 1, strProgressCaption);
             m_dlgProgress.Show();
             // create project document
