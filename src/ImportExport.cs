@@ -225,13 +225,13 @@ namespace BelneLia.BatchPlus.Xml
 
             string strXmlOutput = string.Empty;
 
-            LoadXmlSource lxsMissionControl = new LoadXmlSource(xmlDocConfig);
+            LoadXmlSource lxsImportManager = new LoadXmlSource(xmlDocConfig);
             // hook up event handler for InsertReact from the import manager
-            lxsMissionControl.OnInsertReact +=
+            lxsImportManager.OnInsertReact +=
                 new InsertReactEventHandler(this.ImportManager_OnInsertReact);
 
             // hook up event handler for Progress Reporting
-            lxsMissionControl.OnProgressReport +=
+            lxsImportManager.OnProgressReport +=
                 new ProgressReportEventHandler(this.ImportManager_OnProgressReport);
 
             string strProgressCaption = m_resourceManager.GetString("ProgressCaption", CultureInfo.CurrentUICulture);
@@ -242,7 +242,7 @@ namespace BelneLia.BatchPlus.Xml
             // create project document
             try
             {
-                strXmlOutput = lxsMissionControl.LoadRecipeData(projectPath, sourceFileType, sourceFilePath);
+                strXmlOutput = lxsImportManager.LoadRecipeData(projectPath, sourceFileType, sourceFilePath);
             }
             finally
             {
@@ -432,13 +432,13 @@ namespace BelneLia.BatchPlus.Xml
         {
             string strSourceFilePath = string.Empty;
             XmlNodeList sourceFileTypeNodeList = xmlDocSourceConfig.SelectNodes("//FileType");
-            SourceFileDialog SourceFileDialog = new SourceFileDialog(sourceFileTypeNodeList);
-            if (SourceFileDialog.ShowDialog() == DialogResult.OK)
+            SourceFileDialog dlgSourceFile = new SourceFileDialog(sourceFileTypeNodeList);
+            if (dlgSourceFile.ShowDialog() == DialogResult.OK)
             {
-                strSourceFileType = SourceFileDialog.SelectedFileType;
-                strSourceFilePath = SourceFileDialog.SelectFilePath;
+                strSourceFileType = dlgSourceFile.SelectedFileType;
+                strSourceFilePath = dlgSourceFile.SelectFilePath;
             }
-            SourceFileDialog.Dispose();
+            dlgSourceFile.Dispose();
             return strSourceFilePath;
         }
     }
