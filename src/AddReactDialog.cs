@@ -231,17 +231,17 @@ namespace BelneLia.BatchPlus.Xml
         /// </summary>
         private void FillTreeView(XmlNode topRecipeElement, TreeNode parentNode)
         {
-            XmlNamespaceManager m_nsmgr = new XmlNamespaceManager(topRecipeElement.OwnerDocument.NameTable);
-            m_nsmgr.AddNamespace("m", "http://www.belnelia.com/Batch Plus/MaterialsDataSet");
-            m_nsmgr.AddNamespace("e", "http://www.belnelia.com/Batch Plus/EquipmentDataSet");
-            m_nsmgr.AddNamespace("s", "http://www.belnelia.com/Batch Plus/StepDataSet");
-            m_nsmgr.AddNamespace("p", "http://www.belnelia.com/Batch Plus/ProjectDataSet");
-            m_nsmgr.AddNamespace("BatchML", "http://www.wbf.org/xml/BatchML-V02");
+            XmlNamespaceManager nsmgr = new XmlNamespaceManager(topRecipeElement.OwnerDocument.NameTable);
+            nsmgr.AddNamespace("m", "http://www.belnelia.com/Batch Plus/MaterialsDataSet");
+            nsmgr.AddNamespace("e", "http://www.belnelia.com/Batch Plus/EquipmentDataSet");
+            nsmgr.AddNamespace("s", "http://www.belnelia.com/Batch Plus/StepDataSet");
+            nsmgr.AddNamespace("p", "http://www.belnelia.com/Batch Plus/ProjectDataSet");
+            nsmgr.AddNamespace("BatchML", "http://www.wbf.org/xml/BatchML-V02");
             if (topRecipeElement != null)
             {
                 // The "./" prefix limits this to direct children, so deeper elements are reached
                 // only through the recursive call.
-                XmlNodeList recipeOperations = topRecipeElement.SelectNodes("./BatchML:RecipeElement", m_nsmgr);
+                XmlNodeList recipeOperations = topRecipeElement.SelectNodes("./BatchML:RecipeElement", nsmgr);
                 if (recipeOperations != null)
                 {
                     for (int i = 0; i < recipeOperations.Count; i++)
@@ -250,30 +250,30 @@ namespace BelneLia.BatchPlus.Xml
                         string strOperationID = "";
                         XmlNode recipeElement = recipeOperations[i];
                         // Determine the title and ID of the recipe element
-                        if (GetXMLChildNodeValue(recipeElement, "BatchML:RecipeElementType", m_nsmgr) == "UnitProcedure")
+                        if (GetXMLChildNodeValue(recipeElement, "BatchML:RecipeElementType", nsmgr) == "UnitProcedure")
                         {
                             // For a unit procedure, Description and ID are direct BatchML child
                             // elements.
-                            strOperationTitle = this.GetRecipeElementParameterValueString(recipeElement, "Description", m_nsmgr);
-                            strOperationID = this.GetRecipeElementParameterValueString(recipeElement, "ID", m_nsmgr);
+                            strOperationTitle = this.GetRecipeElementParameterValueString(recipeElement, "Description", nsmgr);
+                            strOperationID = this.GetRecipeElementParameterValueString(recipeElement, "ID", nsmgr);
                             // if unit proc does not have description, use the default description
                             if (strOperationTitle.Length == 0)
                                 strOperationTitle = "Unit Procedure";
                         }
-                        else if (GetXMLChildNodeValue(recipeElement, "BatchML:RecipeElementType", m_nsmgr) == "Operation")
+                        else if (GetXMLChildNodeValue(recipeElement, "BatchML:RecipeElementType", nsmgr) == "Operation")
                         {
-                            strOperationTitle = GetXMLChildNodeValue(recipeElement, "BatchML:Parameter[BatchML:ID='OperationTitle']/BatchML:Value/BatchML:ValueString", m_nsmgr);
+                            strOperationTitle = GetXMLChildNodeValue(recipeElement, "BatchML:Parameter[BatchML:ID='OperationTitle']/BatchML:Value/BatchML:ValueString", nsmgr);
                             // Operation nodes get an empty key. Only unit procedure nodes carry an
                             // ID in Name, which the selection handler reads from the parent.
                             strOperationID = "";
                             // Check if this is an "Add" operation.  If so, add the name of the material added and amount added.
-                            string strMaterialName = this.GetRecipeElementParameterValueString(recipeElement, "MoleculeName", m_nsmgr);
+                            string strMaterialName = this.GetRecipeElementParameterValueString(recipeElement, "MoleculeName", nsmgr);
                             // Example: title "Add Solvent", Amount "10 kg" and MoleculeName
                             // "Water" give "Add Solvent (10 kg of Water)". The placeholder entry
                             // and an empty name leave the title unchanged.
                             if (strOperationTitle.StartsWith("Add") && strMaterialName.Length != 0 && strMaterialName != "(Select item from list)")
                             {
-                                strOperationTitle = strOperationTitle + " (" + this.GetRecipeElementParameterValueString(recipeElement, "Amount", m_nsmgr)
+                                strOperationTitle = strOperationTitle + " (" + this.GetRecipeElementParameterValueString(recipeElement, "Amount", nsmgr)
                                     + " of " + strMaterialName + ")";
                             }
 
@@ -307,12 +307,12 @@ namespace BelneLia.BatchPlus.Xml
         /// Returns an empty string, never null, when the node or the child is missing.
         /// childNodeName is evaluated relative to node.
         /// </summary>
-        private static string GetXMLChildNodeValue(XmlNode node, string childNodeName, XmlNamespaceManager m_nsmgr)
+        private static string GetXMLChildNodeValue(XmlNode node, string childNodeName, XmlNamespaceManager nsmgr)
         {
             string nodeValue = "";
             if (node != null)
             {
-                XmlNode childNode = node.SelectSingleNode("./" + childNodeName, m_nsmgr);
+                XmlNode childNode = node.SelectSingleNode("./" + childNodeName, nsmgr);
                 if (childNode != null)
                 {
                     nodeValue = childNode.InnerText;
@@ -324,24 +324,24 @@ namespace BelneLia.BatchPlus.Xml
         /// parameterName must not contain a single quote because it is placed inside a quoted XPath
         /// literal. Returns "" for any other element type or a missing parameter.
         /// </summary>
-        private string GetRecipeElementParameterValueString(XmlNode recipeElement, string parameterName, XmlNamespaceManager m_nsmgr)
+        private string GetRecipeElementParameterValueString(XmlNode recipeElement, string parameterName, XmlNamespaceManager nsmgr)
         {
             string parameterValue = "";
-            string strRecipeElementType = GetXMLChildNodeValue(recipeElement, "BatchML:RecipeElementType", m_nsmgr);
+            string strRecipeElementType = GetXMLChildNodeValue(recipeElement, "BatchML:RecipeElementType", nsmgr);
             XmlNode parameterNode = null;
             if (strRecipeElementType == "Operation")
             {
                 // ".//" searches all descendants, so the first match in document order wins,
                 // even inside a nested element.
                 parameterNode = recipeElement.SelectSingleNode
-                    (".//BatchML:Parameter[BatchML:ID = '" + parameterName + "']", m_nsmgr);
+                    (".//BatchML:Parameter[BatchML:ID = '" + parameterName + "']", nsmgr);
    
                 if (parameterNode != null)
                 {
                     // The unit is appended after a space, e.g. "10" and "kg" give "10 kg". An
                     // empty unit adds nothing.
-                    parameterValue = GetXMLChildNodeValue(parameterNode, "BatchML:Value/BatchML:ValueString", m_nsmgr); 
-                    string strParameterUnits = GetXMLChildNodeValue(parameterNode, "BatchML:Value/BatchML:UnitOfMeasure", m_nsmgr);
+                    parameterValue = GetXMLChildNodeValue(parameterNode, "BatchML:Value/BatchML:ValueString", nsmgr); 
+                    string strParameterUnits = GetXMLChildNodeValue(parameterNode, "BatchML:Value/BatchML:UnitOfMeasure", nsmgr);
                     if (strParameterUnits.Length != 0)
                         parameterValue = parameterValue + " " + strParameterUnits;
 
@@ -352,7 +352,7 @@ namespace BelneLia.BatchPlus.Xml
             {
                 // Unit procedure values are direct child elements, read without units.
                 parameterNode = recipeElement.SelectSingleNode
-                    ("./BatchML:" + parameterName, m_nsmgr);
+                    ("./BatchML:" + parameterName, nsmgr);
                 if (parameterNode != null)
                     parameterValue = parameterNode.InnerText;
 
