@@ -634,17 +634,17 @@ namespace BelneLia.BatchPlus.Xml
 		{
 			StringCollection strcolExceptNodes = new StringCollection();
 			// Get Material names/IDs.
-			XmlNodeList nodeListMaterial = m_xmlDocBPData.SelectNodes("//m:ActualMaterialCommon", m_nsmgr);
-			if (nodeListMaterial.Count > 0)
+			XmlNodeList nodeList = m_xmlDocBPData.SelectNodes("//m:ActualMaterialCommon", m_nsmgr);
+			if (nodeList.Count > 0)
 			{
 				// Material lookups run first, then reactions, then equipment. The exception list
 				// is cleared between groups so each group protects only its own name element.
 				strcolExceptNodes.Add("MaterialName");
 				strcolExceptNodes.Add("Component");
 				strcolExceptNodes.Add("StepName");
-				for (int i = 0; i < nodeListMaterial.Count; i++)
+				for (int i = 0; i < nodeList.Count; i++)
 				{
-					XmlNode nodeMaterial = nodeListMaterial[i];
+					XmlNode nodeMaterial = nodeList[i];
 					XmlNode nodeMatName = nodeMaterial.SelectSingleNode("./m:MaterialName", m_nsmgr); 
 					XmlNode nodeMatGUID = nodeMaterial.SelectSingleNode("./m:MaterialName/m:GUID", m_nsmgr);
 					// InnerText joins all child text. Without removing GUID, the name read below
@@ -660,34 +660,34 @@ namespace BelneLia.BatchPlus.Xml
 			}
 
 			// Get Reaction names/IDs.
-			nodeListMaterial = m_xmlDocBPData.SelectNodes("//m:ReactionDataSetTable", m_nsmgr);
-			if (nodeListMaterial.Count > 0)
+			nodeList = m_xmlDocBPData.SelectNodes("//m:ReactionDataSetTable", m_nsmgr);
+			if (nodeList.Count > 0)
 			{
 				strcolExceptNodes.Clear();
 				strcolExceptNodes.Add("ReactionDataSetName");
-				for (int i = 0; i < nodeListMaterial.Count; i++)
+				for (int i = 0; i < nodeList.Count; i++)
 				{
-					XmlNode nodeMaterial = nodeListMaterial[i];
-					XmlNode nodeMatName = nodeMaterial.SelectSingleNode("./m:ReactionDataSetName", m_nsmgr); 
-					XmlNode nodeMatID = nodeMaterial.SelectSingleNode("./m:ReactionDataSetID", m_nsmgr);
+					XmlNode nodeReaction = nodeList[i];
+					XmlNode nodeReactionName = nodeReaction.SelectSingleNode("./m:ReactionDataSetName", m_nsmgr); 
+					XmlNode nodeReactionID = nodeReaction.SelectSingleNode("./m:ReactionDataSetID", m_nsmgr);
 					
-					ReplaceAllInstances(nodeMatName.InnerText, nodeMatID.InnerText, strcolExceptNodes); // Get names and IDs.
+					ReplaceAllInstances(nodeReactionName.InnerText, nodeReactionID.InnerText, strcolExceptNodes); // Get names and IDs.
 				}
 			}
 
 			// Get equipment names/IDs.
-			nodeListMaterial = m_xmlDocBPData.SelectNodes("//e:ActualEquipmentCommon", m_nsmgr);
-			if (nodeListMaterial.Count > 0)
+			nodeList = m_xmlDocBPData.SelectNodes("//e:ActualEquipmentCommon", m_nsmgr);
+			if (nodeList.Count > 0)
 			{
 				strcolExceptNodes.Clear();
 				strcolExceptNodes.Add("BPTag");
-				for (int i = 0; i < nodeListMaterial.Count; i++)
+				for (int i = 0; i < nodeList.Count; i++)
 				{
-					XmlNode nodeMaterial = nodeListMaterial[i];
-					XmlNode nodeMatName = nodeMaterial.SelectSingleNode("./e:BPTag", m_nsmgr); 
-					XmlNode nodeMatID = nodeMaterial.SelectSingleNode("./e:ActualEquipmentID", m_nsmgr);
+					XmlNode nodeEquipment = nodeList[i];
+					XmlNode nodeEquipmentTag = nodeEquipment.SelectSingleNode("./e:BPTag", m_nsmgr); 
+					XmlNode nodeEquipmentID = nodeEquipment.SelectSingleNode("./e:ActualEquipmentID", m_nsmgr);
 					
-					ReplaceAllInstances(nodeMatName.InnerText, nodeMatID.InnerText, strcolExceptNodes); // Get names and IDs.
+					ReplaceAllInstances(nodeEquipmentTag.InnerText, nodeEquipmentID.InnerText, strcolExceptNodes); // Get names and IDs.
 				}
 			}
 		}
