@@ -363,41 +363,41 @@ namespace BelneLia.BatchPlus.Xml
 			// The element is created with no namespace, so it carries no BatchML prefix.
 			XmlElement xmlElemOperation = m_xmlDocSourceData.CreateElement("RecipeElement");
 
-			XmlElement xmlElemDescription = m_xmlDocSourceData.CreateElement("Description");
-			xmlElemDescription.InnerText = "React";
-			xmlElemOperation.AppendChild(xmlElemDescription);
+			XmlElement xmlElemChild = m_xmlDocSourceData.CreateElement("Description");
+			xmlElemChild.InnerText = "React";
+			xmlElemOperation.AppendChild(xmlElemChild);
 
-			xmlElemDescription = m_xmlDocSourceData.CreateElement("RecipeElementType");
-			xmlElemDescription.InnerText = "Operation";
-			xmlElemOperation.AppendChild(xmlElemDescription);
+			xmlElemChild = m_xmlDocSourceData.CreateElement("RecipeElementType");
+			xmlElemChild.InnerText = "Operation";
+			xmlElemOperation.AppendChild(xmlElemChild);
 
 			#region recipeElement/parameter
 			XmlElement xmlElemParameter = m_xmlDocSourceData.CreateElement("Parameter");
 
-			xmlElemDescription = m_xmlDocSourceData.CreateElement("ID");
-			xmlElemDescription.InnerText = "Reaction";
-			xmlElemParameter.AppendChild(xmlElemDescription);
+			xmlElemChild = m_xmlDocSourceData.CreateElement("ID");
+			xmlElemChild.InnerText = "Reaction";
+			xmlElemParameter.AppendChild(xmlElemChild);
 
-			xmlElemDescription = m_xmlDocSourceData.CreateElement("ParameterType");
-			xmlElemDescription.InnerText = "ProcessParameter";
-			xmlElemParameter.AppendChild(xmlElemDescription);
+			xmlElemChild = m_xmlDocSourceData.CreateElement("ParameterType");
+			xmlElemChild.InnerText = "ProcessParameter";
+			xmlElemParameter.AppendChild(xmlElemChild);
 
 			#region recipeElement/parameter/value
 			XmlElement xmlElemValue = m_xmlDocSourceData.CreateElement("Value");
 
-			xmlElemDescription = m_xmlDocSourceData.CreateElement("ValueString");
-			xmlElemDescription.InnerText = "Imported Reaction";
-			xmlElemValue.AppendChild(xmlElemDescription);
+			xmlElemChild = m_xmlDocSourceData.CreateElement("ValueString");
+			xmlElemChild.InnerText = "Imported Reaction";
+			xmlElemValue.AppendChild(xmlElemChild);
 
-			xmlElemDescription = m_xmlDocSourceData.CreateElement("DataInterpretation");
-			xmlElemValue.AppendChild(xmlElemDescription);
+			xmlElemChild = m_xmlDocSourceData.CreateElement("DataInterpretation");
+			xmlElemValue.AppendChild(xmlElemChild);
 
-			xmlElemDescription = m_xmlDocSourceData.CreateElement("DataType");
-			xmlElemDescription.InnerText = "Long";
-			xmlElemValue.AppendChild(xmlElemDescription);
+			xmlElemChild = m_xmlDocSourceData.CreateElement("DataType");
+			xmlElemChild.InnerText = "Long";
+			xmlElemValue.AppendChild(xmlElemChild);
 
-			xmlElemDescription = m_xmlDocSourceData.CreateElement("UnitOfMeasure");
-			xmlElemValue.AppendChild(xmlElemDescription);
+			xmlElemChild = m_xmlDocSourceData.CreateElement("UnitOfMeasure");
+			xmlElemValue.AppendChild(xmlElemChild);
 
 			xmlElemParameter.AppendChild(xmlElemValue);
 			#endregion // recipeElement/parameter/value
