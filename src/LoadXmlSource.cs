@@ -526,18 +526,18 @@ namespace BelneLia.BatchPlus.Xml
 			{
 				// Need this hack to add Plant ID into BPStep. 
 				// Find "Step" node from BPStep, and insert PlantID after it 
-				XmlNode tmpStep = nodeBPStep.SelectSingleNode("./s:Step", m_nsmgr);   
-				if (tmpStep != null)
+				XmlNode nodeStep = nodeBPStep.SelectSingleNode("./s:Step", m_nsmgr);   
+				if (nodeStep != null)
 				{
 					XmlNode newPlantIDNode = m_xmlDocBPData.CreateNode(XmlNodeType.Element, "PlantID", "http://www.belnelia.com/Batch Plus/StepDataSet");
 					newPlantIDNode.InnerText = "3"; // Hard code to Dev Lab
 					// This node doesn't have PlantID node, so insert before "InputUOMSetID" 
-					XmlNode InputUOMSetIDNode = tmpStep.SelectSingleNode("s:InputUOMSetID", m_nsmgr);
+					XmlNode InputUOMSetIDNode = nodeStep.SelectSingleNode("s:InputUOMSetID", m_nsmgr);
 					// PlantID is inserted only when InputUOMSetID exists; otherwise the new node
 					// is dropped.
 					if (InputUOMSetIDNode != null) 
 					{
-						tmpStep.InsertBefore(newPlantIDNode, InputUOMSetIDNode);
+						nodeStep.InsertBefore(newPlantIDNode, InputUOMSetIDNode);
 					}
 
 					newPlantIDNode = null;
@@ -571,7 +571,7 @@ namespace BelneLia.BatchPlus.Xml
 					// StepID node
 					nodeNew = m_xmlDocBPData.CreateNode(XmlNodeType.Element, "StepID", "http://www.belnelia.com/Batch Plus/StepDataSet");
 					// If the Step node is missing, the StepID text is empty.
-					nodeNew.InnerText = GetXMLChildNodeValue(tmpStep, "s:StepID");
+					nodeNew.InnerText = GetXMLChildNodeValue(nodeStep, "s:StepID");
 					nodeStepEquipment.AppendChild(nodeNew);
 
 					// EquipmentID node 
