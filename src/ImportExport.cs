@@ -361,12 +361,12 @@ namespace BelneLia.BatchPlus.Xml
                     // understand the structure...it replaces the parameter with the comment text.
                     try
                     {
-                        XmlDocument d = new XmlDocument();
-                        d.LoadXml(commentNode.InnerText);
+                        XmlDocument commentDoc = new XmlDocument();
+                        commentDoc.LoadXml(commentNode.InnerText);
 
                         XmlNode parentNode = commentParameter.ParentNode;
 
-                        XmlNodeList mvList = d.SelectNodes("//Variable");
+                        XmlNodeList mvList = commentDoc.SelectNodes("//Variable");
                         foreach (XmlElement mv in mvList)
                         {
                             string strMVName = mv.GetAttribute("Name");
